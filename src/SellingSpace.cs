@@ -812,14 +812,15 @@ namespace SellingSpace
 			int windowID = 78729248;
 			if(!minimised)
 			{
-				// Only one main window is drawn per scene: costs in the editor and tracking
-				// station, transfer in flight, and mission control elsewhere.
+				// Costs are drawn in the editor and tracking station, mission control and
+				// transfer in flight, and mission control elsewhere.
 				if(HighLogic.LoadedScene==GameScenes.EDITOR || HighLogic.LoadedScene==GameScenes.TRACKSTATION)
 				{
 					buildPos=GUILayout.Window(windowID +7, buildPos, WindowQuickCosts, "SHIP COSTS",GUILayout.MinWidth(200),GUILayout.MinHeight(100));
 				}
 				else if(HighLogic.LoadedScene==GameScenes.FLIGHT)
 				{
+					windowPos = GUILayout.Window(windowID +1, windowPos, WindowGUI, "SELLING SPACE V1.0",GUILayout.MinWidth(300));
 					transferPos=GUILayout.Window(windowID +3, transferPos, WindowTransfer, "SHIP TRANSFER",GUILayout.MinWidth(300),GUILayout.MinHeight(500));
 					if(transVessel!=null)
 					{
@@ -1059,6 +1060,9 @@ namespace SellingSpace
 		{
 			if(HighLogic.LoadedScene==GameScenes.MAINMENU)
 			{
+				// drawGUI is not queued at the main menu, so the program is cleared here for the
+				// next game to load its own save.
+				currentProgram=null;
 				return;
 			}
 			if(changingIconPos)
@@ -1176,6 +1180,7 @@ namespace SellingSpace
 					currentProgram.spendingParts+=hardware;
 					currentProgram.spendingFuels+=fuel;
 					currentProgram.spendingFacilities+=1750; //some ground crew and ignorable launch facility charges
+					currentProgram.shipsOnRecord.Add(new ShipRecord{id=activeVessel.id.ToString()});
 						activeVessel.situation=Vessel.Situations.LANDED;
 					}
 				}

@@ -7,6 +7,21 @@ namespace SellingSpace {
         public static Vessel[] stations;
 
         /// <summary>
+        /// Finds the station of each body: the first vessel, in FlightGlobals.Vessels order, that
+        /// isStation holds for. program.stations keeps its id, or null where the body has none.
+        /// </summary>
+        public static void updateStationData(SpaceProgram program) {
+            stations = new Vessel[FlightGlobals.Bodies.Count];
+            foreach (Vessel v in FlightGlobals.Vessels) {
+                int body = v.mainBody.flightGlobalsIndex;
+                if (stations[body] == null && isStation(v)) stations[body] = v;
+            }
+            for (int x = 0; x < stations.Length; x++) {
+                program.stations[x] = stations[x] == null ? null : stations[x].id.ToString();
+            }
+        }
+
+        /// <summary>
         /// Runs once a month. It pays each station the income for its upgrade level, then checks
         /// its goal against the current part counts. A station is upgraded only when no count falls
         /// short of the goal.
