@@ -707,6 +707,7 @@ namespace SellingSpace
 				{
 					moveVessel(transVessel,body,target);
 					print("Chosen: "+body.name);
+					break; //the move clears transVessel
 				}
 			}
 
