@@ -5,10 +5,6 @@ using Xunit;
 namespace Tests {
     // The status window, the daily market, stations and bases.
     public class BusinessTests {
-        static string lane(string name, int cost, double cargo, int body, bool landing) {
-            return "deliverySystem=" + name + "\ncost=" + cost + "\nprice=1\ncargo=" + cargo + "\ntarget=" + body + "\nlanding=" + landing + "\n";
-        }
-
         // The figures after each occurrence of the label, in screen order.
         static int[] figures(string screen, string label) {
             MatchCollection found = Regex.Matches(screen, Regex.Escape(label) + "\\$?(-?[0-9,]+)");
@@ -19,7 +15,7 @@ namespace Tests {
 
         [Fact]
         public void programStatusShowsTheFiguresAndEachSectionExpandsAndMinimises() {
-            string save = "prevMonthly=1500000\nprevMonthly=2500000\ncurrentDay=40\ncurrentMonth=1\n" + lane("Hauler", 5000, 2, 2, true)
+            string save = "prevMonthly=1500000\nprevMonthly=2500000\ncurrentDay=40\ncurrentMonth=1\n" + Play.lane("Hauler", 5000, 2, 2, true)
                 + "rover=Buggy\ncargo=1\ntarget=2\ncrew=1\n";
             Play p = new Play("Status", save).start().run("days 1", "click PROGRAM STATUS", "frame");
             Assert.Contains("Status of Operations:\nDay: 41\nMonth: 1", p.screen);
@@ -47,8 +43,8 @@ namespace Tests {
 
         [Fact]
         public void theMarketSellsToTheCheapestFittingLane_andClosesMonthsAndQuarters() {
-            string save = "prevMonthly=1000\nprevMonthly=2000\ncurrentDay=27\ncurrentMonth=2\n" + lane("Dear", 200, 50, 1, false)
-                + lane("Cheap", 100, 50, 1, false) + lane("Tiny", 50, 0.4, 1, false) + "rover=Buggy\ncargo=5\ntarget=2\ncrew=4\n";
+            string save = "prevMonthly=1000\nprevMonthly=2000\ncurrentDay=27\ncurrentMonth=2\n" + Play.lane("Dear", 200, 50, 1, false)
+                + Play.lane("Cheap", 100, 50, 1, false) + Play.lane("Tiny", 50, 0.4, 1, false) + "rover=Buggy\ncargo=5\ntarget=2\ncrew=4\n";
             Play p = new Play("Market", save).start().run("days 2", "click PROGRAM STATUS", "click Expand Cargo Systems", "frame");
             int[] sales = figures(p.screen, "Unit Sales in current month: ");
             Assert.Equal(0, sales[0]);
@@ -91,7 +87,7 @@ namespace Tests {
 
         [Fact]
         public void aBaseWithALandingLanePaysShippingAndExploration() {
-            string save = "currentDay=29\n" + lane("MunLander", 50000, 2, 2, true) + lane("IkeOrbit", 1000, 2, 7, false);
+            string save = "currentDay=29\n" + Play.lane("MunLander", 50000, 2, 2, true) + Play.lane("IkeOrbit", 1000, 2, 7, false);
             Play p = new Play("Bases", save).start().run("vessel Outpost Mun LANDED 5 6 0 crewCabin Large_Crewed_Lab",
                 "vessel Camp Minmus LANDED 5 6 0 crewCabin", "vessel IkeCamp Ike LANDED 2 2 0 crewCabin Large_Crewed_Lab",
                 "click PROGRAM STATUS", "click Expand Surface Bases", "frame");

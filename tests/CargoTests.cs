@@ -3,10 +3,6 @@ using Xunit;
 namespace Tests {
     // Cargo runs, ship costs, ship transfer and auto-orbit.
     public class CargoTests {
-        static string lane(string name, int cost, double cargo, int body, bool landing) {
-            return "deliverySystem=" + name + "\ncost=" + cost + "\nprice=1\ncargo=" + cargo + "\ntarget=" + body + "\nlanding=" + landing + "\n";
-        }
-
         [Fact]
         public void aCargoRunChargesItsLaunchesAndProvesADeliverySystem() {
             Play p = new Play("Cargo").start().run("click START CARGO RUN",
@@ -58,8 +54,8 @@ namespace Tests {
 
         [Fact]
         public void aShipInKerbinOrbitIsTransferredByTheCheapestLaneThatCarriesIt() {
-            string save = lane("MunDear", 9000, 5, 2, false) + lane("MunCheap", 4000, 2, 2, false) + lane("MunSmall", 1000, 0.5, 2, false)
-                + lane("DunaSmall", 500, 0.5, 6, true) + "cargoUnderway=True\n";
+            string save = Play.lane("MunDear", 9000, 5, 2, false) + Play.lane("MunCheap", 4000, 2, 2, false) + Play.lane("MunSmall", 1000, 0.5, 2, false)
+                + Play.lane("DunaSmall", 500, 0.5, 6, true) + "cargoUnderway=True\n";
             Play p = new Play("Transfer", save).start().run(
                 "vessel Ship1 Kerbin ORBITING 0 0 80000 mk1pod", "vessel Ship2 Kerbin ORBITING 0 0 90000 mk1pod",
                 "vessel Parked Kerbin LANDED 0 0 0 mk1pod");
@@ -82,8 +78,8 @@ namespace Tests {
 
         [Fact]
         public void autoOrbitLiftsAShipWithTheCheapestLifterThatCarriesIt_elseSaysSo() {
-            string save = lane("Small", 2000, 0.5, 1, false) + lane("Big", 8000, 20, 1, false) + lane("Medium", 5000, 10, 1, false)
-                + lane("MunLane", 100, 50, 2, false) + "cargoUnderway=True\n";
+            string save = Play.lane("Small", 2000, 0.5, 1, false) + Play.lane("Big", 8000, 20, 1, false) + Play.lane("Medium", 5000, 10, 1, false)
+                + Play.lane("MunLane", 100, 50, 2, false) + "cargoUnderway=True\n";
             Play p = new Play("AutoOrbit", save).start().run("vessel Lander Kerbin LANDED 0 10 0 mk1pod fuelTank",
                 "vessel Heavy Kerbin LANDED 0 20 0 fuelTank fuelTank fuelTank fuelTank fuelTank fuelTank fuelTank fuelTank fuelTank fuelTank");
             p.fly("Lander").run("click AUTO-ORBIT", "frame");

@@ -40,6 +40,11 @@ namespace Tests {
             return Path.Combine(plugin, "PluginData", "SellingSpace", title);
         }
 
+        // A delivery system, as the save holds it.
+        public static string lane(string name, int cost, double cargo, int body, bool landing) {
+            return "deliverySystem=" + name + "\ncost=" + cost + "\nprice=1\ncargo=" + cargo + "\ntarget=" + body + "\nlanding=" + landing + "\n";
+        }
+
         public string saved {
             get { return File.ReadAllText(savePath(title)); }
         }
