@@ -37,9 +37,12 @@ namespace SellingSpace {
                 ret += "\nTarget Altitude: " + (int)targetAltitude+"m";
                 ret += "\n\nTargets Reached " + currentScore;
                 ret += "\nTargets Required " + targetScore;
-                ret += "\nCrew: " + currentVessel.GetCrewCapacity();
-                ret += "\nRot: " + currentVessel.angularVelocity;
-                ret += "\nVel: " + currentVessel.parts[0].orgPos;
+                // The vessel is known from the first update on.
+                if (currentVessel != null) {
+                    ret += "\nCrew: " + currentVessel.GetCrewCapacity();
+                    ret += "\nRot: " + currentVessel.angularVelocity;
+                    ret += "\nVel: " + currentVessel.parts[0].orgPos;
+                }
             } else {
                 if (success) {
                     ret += "Test complete. Aircraft found to be functional.";
@@ -90,24 +93,23 @@ namespace SellingSpace {
                 targetLong = 0;
                 targetLat = 0;
                 currentScore++;
-                // Completion is checked only at the moment a target is reached; if the craft is
-                // not landed then, another target follows.
-                if (currentScore >= targetScore) {
-                    //Check to make sure the craft isn't in the air
-                    if (currentVessel.situation == Vessel.Situations.LANDED) {
-                        success = true;
-                        cargo = 0;
-                        // Cargo capacity is the summed mass of parts whose name contains
-                        // "CargoPod".
-                        foreach (Part p in currentVessel.parts) {
-                            if (p.name.Contains("CargoPod")) {
-                                cargo += p.mass;
-                            }
+            }
+            // Once all targets are reached, the trial completes when the craft lands.
+            if (currentScore >= targetScore && !success) {
+                //Check to make sure the craft isn't in the air
+                if (currentVessel.situation == Vessel.Situations.LANDED) {
+                    success = true;
+                    cargo = 0;
+                    // Cargo capacity is the summed mass of parts whose name contains
+                    // "CargoPod".
+                    foreach (Part p in currentVessel.parts) {
+                        if (p.name.Contains("CargoPod")) {
+                            cargo += p.mass;
                         }
-                        int numCrew = currentVessel.GetCrewCapacity();
-                        SellingSpace.displayingResults = true;
-                        industry.currentProgram.results = getResults();
                     }
+                    int numCrew = currentVessel.GetCrewCapacity();
+                    SellingSpace.displayingResults = true;
+                    industry.currentProgram.results = getResults();
                 }
             }
         }

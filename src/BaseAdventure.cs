@@ -35,6 +35,7 @@ namespace SellingSpace
             string resStr = "Base has been upgraded";
             if (responseCode != 1)
             {
+                resStr = "Base was not upgraded";
                 resStr += "\nError code: " + responseCode;
             }
 

@@ -32,9 +32,12 @@ namespace SellingSpace {
 				text += "\nDistance to Target: " + ((int) (lastDist * 100000));
 				text += "\n\nTargets Reached " + currentScore;
 				text += "\nTargets Required "+ targetScore;
-				text += "\nCrew: " + currentVessel.GetCrewCapacity();
-				text += "\nRot: " + currentVessel.angularVelocity;
-				text += "\nVel: " + currentVessel.parts[0].orgPos;
+				// The vessel is known from the first update on.
+				if (currentVessel != null) {
+					text += "\nCrew: " + currentVessel.GetCrewCapacity();
+					text += "\nRot: " + currentVessel.angularVelocity;
+					text += "\nVel: " + currentVessel.parts[0].orgPos;
+				}
 			}
 			return text;
 		}

@@ -77,25 +77,25 @@ namespace SellingSpace
 
 			textStyle.padding=new RectOffset(8,8,8,8);
 
-			buttonStyle.normal.textColor=textStyle.focused.textColor=Color.white;
-			buttonStyle.hover.textColor=textStyle.active.textColor=Color.yellow;
+			buttonStyle.normal.textColor=buttonStyle.focused.textColor=Color.white;
+			buttonStyle.hover.textColor=buttonStyle.active.textColor=Color.yellow;
 			buttonStyle.wordWrap=true;
-			buttonStyle.onNormal.textColor=textStyle.onFocused.textColor=textStyle.onHover.textColor=textStyle.onActive.textColor=Color.green;
+			buttonStyle.onNormal.textColor=buttonStyle.onFocused.textColor=buttonStyle.onHover.textColor=buttonStyle.onActive.textColor=Color.green;
 			buttonStyle.padding=new RectOffset(8,8,8,8);
 
 
-			textYellowStyle.normal.textColor=textStyle.focused.textColor=Color.yellow;
-			textYellowStyle.hover.textColor=textStyle.active.textColor=Color.yellow;
+			textYellowStyle.normal.textColor=textYellowStyle.focused.textColor=Color.yellow;
+			textYellowStyle.hover.textColor=textYellowStyle.active.textColor=Color.yellow;
 			textYellowStyle.wordWrap=true;
 			textYellowStyle.alignment=TextAnchor.UpperRight;
-			textYellowStyle.onNormal.textColor=textStyle.onFocused.textColor=textStyle.onHover.textColor=textStyle.onActive.textColor=Color.green;
+			textYellowStyle.onNormal.textColor=textYellowStyle.onFocused.textColor=textYellowStyle.onHover.textColor=textYellowStyle.onActive.textColor=Color.green;
 			textYellowStyle.padding=new RectOffset(8,8,8,8);
 
-			textRoverStyle.normal.textColor=textStyle.focused.textColor=Color.magenta;
-			textRoverStyle.hover.textColor=textStyle.active.textColor=Color.green;
+			textRoverStyle.normal.textColor=textRoverStyle.focused.textColor=Color.magenta;
+			textRoverStyle.hover.textColor=textRoverStyle.active.textColor=Color.green;
 			textRoverStyle.wordWrap=true;
 			textRoverStyle.alignment=TextAnchor.UpperRight;
-			textRoverStyle.onNormal.textColor=textStyle.onFocused.textColor=textStyle.onHover.textColor=textStyle.onActive.textColor=Color.green;
+			textRoverStyle.onNormal.textColor=textRoverStyle.onFocused.textColor=textRoverStyle.onHover.textColor=textRoverStyle.onActive.textColor=Color.green;
 			textRoverStyle.padding=new RectOffset(8,8,8,8);
 		}
 				
@@ -755,9 +755,11 @@ namespace SellingSpace
 			}
 
 
-			// Costs are shown only while the editor has a ship. Parts are priced at list cost and
-			// fuel uses the same rule as at launch.
-			ShipConstruct ship=EditorLogic.fetch.ship;
+			// Costs are shown only while the editor is open and has a ship. Parts are priced at
+			// list cost and fuel uses the same rule as at launch.
+			ShipConstruct ship=null;
+			if(EditorLogic.fetch!=null)
+			{ship=EditorLogic.fetch.ship;}
 			if(ship!=null)
 			{
 				GUILayout.BeginVertical();
@@ -1077,15 +1079,19 @@ namespace SellingSpace
 			}
 			if(currentProgram ==null)
 			{
-				// If loading throws or returns null, a new program is created, saved under the
-				// game title, and the help screen opens. This only happens outside the main menu,
+				// If there is no save or loading returns null, a new program is created, saved under
+				// the game title, and the help screen opens. This only happens outside the main menu,
 				// because Update returns before this point there.
 				try //sometimes the disk return crashes
 				{
 					currentProgram=DiskOperations.load(HighLogic.CurrentGame.Title);
 				}
 				catch
-				{ }
+				{
+					// A save that is there but can't be opened now is tried again, not overwritten.
+					if(KSP.IO.File.Exists<SellingSpace>(HighLogic.CurrentGame.Title,null))
+					{return;}
+				}
 				if(currentProgram==null)
 				{
 					print("Creating new game");
@@ -1153,12 +1159,7 @@ namespace SellingSpace
 					{
 					double hardware=0;
 					double fuel=0;
-					List<Part> parts = activeVessel.GetActiveParts();
-					foreach(Part p in parts)
-					{
-						hardware+=p.partInfo.cost;
-					}
-					parts = activeVessel.parts;
+					List<Part> parts = activeVessel.parts;
 					foreach(Part p in parts)
 					{
 						List<PartResource> resources=p.Resources.list;

@@ -50,6 +50,8 @@ namespace Tests {
         public void theEditorShowsPartAndFuelCosts() {
             Play p = new Play("Editor", "currentDay=1\n").start().run("scene EDITOR", "editor mk1pod fuelTank batteryPack", "frame 76");
             Assert.Contains("== SHIP COSTS ==\nParts: 1180\nFuel: 200\n", p.screen);
+            p.run("scene TRACKSTATION", "frame 76");
+            Assert.Equal("== SHIP COSTS ==\n", p.screen);
         }
 
         [Fact]

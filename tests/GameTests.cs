@@ -43,6 +43,19 @@ namespace Tests {
         }
 
         [Fact]
+        public void aSaveThatCantBeOpenedIsLoadedOnceItCan_notOverwritten() {
+            Play p = new Play("Locked", "currentDay=9\n");
+            using (new FileStream(Play.savePath("Locked"), FileMode.Open, FileAccess.Read, FileShare.None)) {
+                p.game.run("scene SPACECENTER");
+                p.run("frame 2");
+            }
+            Assert.DoesNotContain("Creating new game", p.log);
+            Assert.Equal("currentDay=9\n", p.saved);
+            p.run("frame", "click PROGRAM STATUS", "frame");
+            Assert.Contains("Day: 9", p.screen);
+        }
+
+        [Fact]
         public void helpShowsInTheResultsWindowUntilClosed() {
             Play p = new Play("Help", "currentDay=1\n").start();
             Assert.DoesNotContain("Info Screen", p.screen);

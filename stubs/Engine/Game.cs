@@ -282,11 +282,6 @@ public class Vessel {
         return crew.Count;
     }
 
-    // The stand-in has no staging, so no part has been activated.
-    public List<Part> GetActiveParts() {
-        return new List<Part>();
-    }
-
     public void SetPosition(Vector3d position) {
         double r = position.magnitude;
         altitude = r - mainBody.Radius;
@@ -307,7 +302,8 @@ public class ShipConstruct {
     public List<Part> parts = new List<Part>();
 }
 
+// There is one only in the editor.
 public class EditorLogic {
-    public static EditorLogic fetch = new EditorLogic();
+    public static EditorLogic fetch;
     public ShipConstruct ship;
 }

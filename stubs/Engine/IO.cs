@@ -28,13 +28,19 @@ namespace KSP.IO {
         }
     }
 
+    public class File {
+        public static bool Exists<T>(string filename, Vessel flight) {
+            return System.IO.File.Exists(TextWriter.pathFor(typeof(T).Assembly, filename));
+        }
+    }
+
     public class TextReader {
         StreamReader reader;
 
         // Opening a missing file throws, as the game's does.
         public static TextReader CreateForType<T>(string filename, Vessel flight) {
             TextReader file = new TextReader();
-            file.reader = File.OpenText(TextWriter.pathFor(typeof(T).Assembly, filename));
+            file.reader = System.IO.File.OpenText(TextWriter.pathFor(typeof(T).Assembly, filename));
             return file;
         }
 

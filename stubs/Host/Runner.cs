@@ -54,7 +54,7 @@ namespace Host {
             Planetarium.time = 0;
             HighLogic.LoadedScene = GameScenes.LOADING;
             HighLogic.CurrentGame = new Game();
-            EditorLogic.fetch.ship = null;
+            EditorLogic.fetch = null;
             Input.mousePosition = new Vector3(0, 0, 0);
 
             readParts(Path.Combine(AppContext.BaseDirectory, "parts.cfg"));
@@ -144,6 +144,7 @@ namespace Host {
             addons.RemoveAll(a => !MonoBehaviour.kept.Contains(a));
             RenderingManager.queue.Clear();
             HighLogic.LoadedScene = scene;
+            EditorLogic.fetch = scene == GameScenes.EDITOR ? new EditorLogic() : null;
             foreach (Type t in addonTypes) {
                 KSPAddon addon = (KSPAddon)t.GetCustomAttributes(typeof(KSPAddon), true)[0];
                 if (!fits(addon.startup, scene)) continue;
@@ -298,6 +299,7 @@ namespace Host {
                         if (FlightGlobals.ActiveVessel == recovered) FlightGlobals.ActiveVessel = null;
                         break;
                     case "editor":
+                        if (EditorLogic.fetch == null) throw new InvalidOperationException("not in the editor");
                         EditorLogic.fetch.ship = new ShipConstruct();
                         EditorLogic.fetch.ship.parts = parts(w.Skip(1));
                         break;
