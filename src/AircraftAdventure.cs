@@ -107,7 +107,6 @@ namespace SellingSpace {
                             cargo += p.mass;
                         }
                     }
-                    int numCrew = currentVessel.GetCrewCapacity();
                     SellingSpace.displayingResults = true;
                     industry.currentProgram.results = getResults();
                 }

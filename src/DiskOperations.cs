@@ -21,8 +21,7 @@ namespace SellingSpace {
             // One line per past month. The loader appends them in file order, so the list order
             // survives.
             foreach (double l in program.prevMonthProfits) {
-                double l2 = (double)l;
-                file.WriteLine("prevMonthly=" + l2);
+                file.WriteLine("prevMonthly=" + l);
             }
             file.WriteLine("currentDay=" + program.currentDay);
             file.WriteLine("currentMonth=" + program.currentMonth);
@@ -144,14 +143,12 @@ namespace SellingSpace {
                     if (key.Contains("stationID")) {
                         String[] entry = value.Split('/');
                         int i = int.Parse(entry[0]);
-                        String active2 = entry[1];
-                        program.stations[i] = active2;
+                        program.stations[i] = entry[1];
                     }
                     if (key.Contains("stationUpgrades")) {
                         String[] entry = value.Split('/');
                         int i = int.Parse(entry[0]);
-                        int active2 = int.Parse(entry[1]);
-                        program.stationUpgrades[i] = active2;
+                        program.stationUpgrades[i] = int.Parse(entry[1]);
                     }
                     if (key.Contains("stationGoal")) {
                         String[] entry = value.Split('/');
@@ -167,26 +164,22 @@ namespace SellingSpace {
                     if (key.Contains("baseLong")) {
                         String[] entry = value.Split('/');
                         int i = int.Parse(entry[0]);
-                        double j = double.Parse(entry[1]);
-                        program.baseLong[i] = j;
+                        program.baseLong[i] = double.Parse(entry[1]);
                     }
                     if (key.Contains("baseLat")) {
                         String[] entry = value.Split('/');
                         int i = int.Parse(entry[0]);
-                        double j = double.Parse(entry[1]);
-                        program.baseLat[i] = j;
+                        program.baseLat[i] = double.Parse(entry[1]);
                     }
                     if (key.Contains("baseUpgrades")) {
                         String[] entry = value.Split('/');
                         int i = int.Parse(entry[0]);
-                        int j = int.Parse(entry[1]);
-                        program.baseUpgrades[i] = j;
+                        program.baseUpgrades[i] = int.Parse(entry[1]);
                     }
                     if (key.Contains("baseExplores")) {
                         String[] entry = value.Split('/');
                         int i = int.Parse(entry[0]);
-                        int j = int.Parse(entry[1]);
-                        program.baseExploreUpgrades[i] = j;
+                        program.baseExploreUpgrades[i] = int.Parse(entry[1]);
                     }
                     if (key.Contains("baseGoal")) {
                         String[] entry = value.Split('/');

@@ -110,7 +110,6 @@ namespace SellingSpace
 				setupStyles();
 			}
 
-			List<Vessel> vessels = FlightGlobals.Vessels;
 			scrollPosStatus = GUILayout.BeginScrollView(scrollPosStatus,buttonStyle);
 			GUILayout.BeginVertical();
 			GUILayout.TextArea("Status of Operations:"+"\nDay: "+currentProgram.currentDay+"\nMonth: "+currentProgram.currentMonth,textStyle);
@@ -122,9 +121,8 @@ namespace SellingSpace
 			double total=0;
 			foreach (double val in currentProgram.prevMonthProfits)
 			{
-				double dVal=(double)val;
-				msg+="\n"+SpaceProgram.formatMoney(dVal);
-				total+=dVal;
+				msg+="\n"+SpaceProgram.formatMoney(val);
+				total+=val;
 			}
 
 			//MARKET INFO
@@ -684,8 +682,8 @@ namespace SellingSpace
 			double mass = transVessel.GetTotalMass();
 			// The mass is truncated to one decimal place for display, for example 12.37 t → 123 →
 			// 12.3.
-			int myInt = (int)(mass * 10f);
-			mass = (float)myInt;
+			int tenths = (int)(mass * 10f);
+			mass = tenths;
 			mass/=10;
 
 			scrollPosTransOpts = GUILayout.BeginScrollView(scrollPosTransOpts,buttonStyle,GUILayout.ExpandWidth(true));
