@@ -13,7 +13,7 @@ namespace SellingSpace
     {
         /// <summary>
         /// Cheapest landing cost per ton for each body, with 0 meaning no landing lane.
-        /// descStations reads it, so updateBaseData must run before any description is built.
+        /// descBases reads it, so updateBaseData must run before any description is built.
         /// </summary>
         private static double[] costsToLoc;
 
@@ -52,12 +52,12 @@ namespace SellingSpace
                 }
                 // Only the first qualifying vessel per body, in FlightGlobals.Vessels order, sets
                 // the position. Positions are never cleared here, so a base stays put when no
-                // station is found.
+                // base is found.
                 if(found[body])
                 {
                     continue;
                 }
-                if(isStation(vessel))
+                if(isBase(vessel))
                 {
                     program.baseLong[body] = vessel.longitude;
                     program.baseLat[body] = vessel.latitude;
@@ -214,7 +214,7 @@ namespace SellingSpace
         /// This loops over every body, so baseLat, baseUpgrades, baseExploreUpgrades and baseGoals
         /// must be at least Bodies.Count long.
         /// </summary>
-        public static string descStations(SpaceProgram program)
+        public static string descBases(SpaceProgram program)
         {
             string desc = "Bases";
 
@@ -356,11 +356,11 @@ namespace SellingSpace
         //the ideas of this game is to incentivise to put newer stuff on the stations, strictly upgrading. - or at least highly differentiate between older and new parts.
 
         /// <summary>
-        /// Is this vessel a station? It has more than five crew and is landed
+        /// Is this vessel a base? It has more than five crew and is landed
         /// </summary>
-        /// <returns><c>true</c>, if station was ised, <c>false</c> otherwise.</returns>
+        /// <returns><c>true</c>, if the vessel is a base, <c>false</c> otherwise.</returns>
         /// <param name="v">vessel.</param>
-        public static bool isStation(Vessel v)
+        public static bool isBase(Vessel v)
         {
             bool hasCrew = false;
             bool landed = false;

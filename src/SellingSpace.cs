@@ -181,16 +181,16 @@ namespace SellingSpace
 
 			if(currentProgram!=null)
 			{
-				string msgStations="";
+				string msgBases="";
 				if(statusState==DISPLAYSTATE.BASES)
 				{
-					msgStations=BaseFunctions.descStations(currentProgram);
+					msgBases=BaseFunctions.descBases(currentProgram);
 				}
 				else
 				{
-					msgStations=BaseFunctions.briefDesc(currentProgram);
+					msgBases=BaseFunctions.briefDesc(currentProgram);
 				}
-				GUILayout.TextArea(msgStations,textStyle);
+				GUILayout.TextArea(msgBases,textStyle);
 				if(statusState!=DISPLAYSTATE.BASES)
 				{
 					if(GUILayout.Button("Expand Surface Bases",buttonStyle,GUILayout.ExpandWidth(true)))
@@ -201,16 +201,16 @@ namespace SellingSpace
 					if(GUILayout.Button("Minimise",buttonStyle,GUILayout.ExpandWidth(true)))
 					{statusState=DISPLAYSTATE.MAIN;}
 				}
-				string msgStations2="";
+				string msgStations="";
 				if(statusState==DISPLAYSTATE.STATIONS)
 				{
-					msgStations2=StationFunctions.descStations(currentProgram);
+					msgStations=StationFunctions.descStations(currentProgram);
 				}
 				else
 				{
-					msgStations2=StationFunctions.briefDesc(currentProgram);
+					msgStations=StationFunctions.briefDesc(currentProgram);
 				}
-				GUILayout.TextArea(msgStations2,textStyle);
+				GUILayout.TextArea(msgStations,textStyle);
 				if(statusState!=DISPLAYSTATE.STATIONS)
 				{
 					if(GUILayout.Button("Expand Space Stations",buttonStyle,GUILayout.ExpandWidth(true)))
