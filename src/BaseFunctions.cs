@@ -130,20 +130,18 @@ namespace SellingSpace
                     int[] current = getScore(program, i); //we work out what the current progress is
                     if(program.baseGoals[i]!=null) //if a goal exists
                     {
-                        // The flag ends true when any part count is still below its goal. The
-                        // upgrade only happens if it stays false.
-                        bool goalReached = false;
+                        bool goalUnmet = false;
 
                         for(int j=0; j<current.Length; j++)
                         {
                             if(program.baseGoals[i][j] > current[j]) //and more progress needs to be made
                             {
-                                goalReached = true; //this is overly pessimistic, but this entire mod is designed to encourage adding a bit more to your base each month
+                                goalUnmet = true; //this is overly pessimistic, but this entire mod is designed to encourage adding a bit more to your base each month
                                 //so it works since there's a 'right' way.
                             }
                         }
 
-                        if (!goalReached) //if not, then we resent the goal
+                        if (!goalUnmet) //if not, then we resent the goal
                         {
                             program.baseGoals[i] = null;
                             // The goal is cleared so a new one is set this same month, unless the
@@ -252,21 +250,20 @@ namespace SellingSpace
                 desc += "\n   Upgrades: " + program.baseUpgrades[i] + "/" + Params.nBaseUpgrades;
                 if (program.baseGoals[i]!=null)
                 {
-                    // As in monthly, the flag is true while a requirement is unmet.
-                    bool goalsComplete = false;
+                    bool goalUnmet = false;
                     int[] soFar = getScore(program, i);
 
                     for(int j=0; j<soFar.Length; j++)
                     {
                         if(soFar[j]<program.baseGoals[i][j])
                         {
-                            int amount2 = program.baseGoals[i][j] - soFar[j];
-                            desc += "\n      Requires "+amount2+" additional "+objectiveParts[j];
-                            goalsComplete = true;
+                            int diff = program.baseGoals[i][j] - soFar[j];
+                            desc += "\n      Requires "+diff+" additional "+objectiveParts[j];
+                            goalUnmet = true;
                         }
                     }
 
-                    if(!goalsComplete)
+                    if(!goalUnmet)
                     {
                         desc += "\n    Has all necessary components for upgrade, waiting for end of month";
                     }

@@ -44,13 +44,11 @@ namespace SellingSpace {
                 // program.stations, so the two arrays must line up slot for slot.
                 int[] scores = getScore(stations[x]);
                 if (program.stationGoals[x] != null) {
-                    // This becomes true as soon as any required count is still above the current
-                    // count; the upgrade happens only while it stays false.
-                    bool allExceeded = false;
+                    bool goalUnmet = false;
                     for (int y = 0; y < scores.Length; y++) {
-                        if (program.stationGoals[x][y] > scores[y]) allExceeded = true;
+                        if (program.stationGoals[x][y] > scores[y]) goalUnmet = true;
                     }
-                    if (!allExceeded) {
+                    if (!goalUnmet) {
                         program.stationGoals[x] = null;
                         program.stationUpgrades[x]++;
                     }
@@ -101,18 +99,16 @@ namespace SellingSpace {
                 s += "\n   Monthly Income: " + SpaceProgram.formatMoney(Params.stationValues[program.stationUpgrades[y]]);
                 s += "\n   Upgrades: " + program.stationUpgrades[y] + "/" + Params.nStationUpgrades;
                 if (program.stationGoals[y] != null) {
-                    bool done = false;
+                    bool goalUnmet = false;
                     int[] scores = getScore(stations[y]);
                     for (int x = 0; x < scores.Length; x++) {
                         if (scores[x] < program.stationGoals[y][x]) {
                             int diff = program.stationGoals[y][x] - scores[x];
                             s += "\n      Requires " + diff + " additional " + objectiveParts[x];
-                            done = true;
+                            goalUnmet = true;
                         }
                     }
-                    // done is set when something is missing, so this message appears only when
-                    // every requirement is met.
-                    if (!done) s += "\n    Has all necessary components for upgrade, waiting for end of month";
+                    if (!goalUnmet) s += "\n    Has all necessary components for upgrade, waiting for end of month";
                 }
             }
             if (!foundOne) {
