@@ -76,9 +76,9 @@ namespace SellingSpace {
                 if (SellingSpace.random.Next(2) == 0) difflat *= -1;
                 // Scaling by body 1's radius over the current radius keeps the ground distance
                 // similar: on a body half as wide, 0.3 degrees becomes 0.6.
-                double speedupFactor = FlightGlobals.Bodies[1].Radius / currentVessel.mainBody.Radius;
-                difflong *= speedupFactor;
-                difflat *= speedupFactor;
+                double scaling = FlightGlobals.Bodies[1].Radius / currentVessel.mainBody.Radius;
+                difflong *= scaling;
+                difflat *= scaling;
                 targetLong = currentVessel.longitude + difflong;
                 targetLat = currentVessel.latitude + difflat;
                 targetAltitude = 1000 + SellingSpace.random.NextDouble() * 3000;

@@ -91,30 +91,28 @@ namespace SellingSpace
             if (targetLong == 0)//set up the target
             {
                 //we choose a random point to head to. We also have a target scene and bounds
-                double latitudeChange = 0.03 + SellingSpace.random.NextDouble() * 0.08; //jump range from 3-11% of the globe
+                double longitudeChange = 0.03 + SellingSpace.random.NextDouble() * 0.08; //jump range from 3-11% of the globe
                 // Each offset is negated half the time.
                 if (SellingSpace.random.Next(2) == 0)
                 {
-                    latitudeChange *= -1;
+                    longitudeChange *= -1;
                 }
 
-                double longitudeChange = 0.03 + SellingSpace.random.NextDouble() * 0.08; //jump range from 3-11% of the globe
+                double latitudeChange = 0.03 + SellingSpace.random.NextDouble() * 0.08; //jump range from 3-11% of the globe
                 if (SellingSpace.random.Next(2) == 0)
                 {
-                    longitudeChange *= -1;
+                    latitudeChange *= -1;
                 }
 
 
                 // Smaller bodies get larger offsets. For example, at half body 1's radius,
                 // 0.03–0.11 becomes 0.06–0.22 degrees.
                 double scaling = FlightGlobals.Bodies[1].Radius / industry.activeVessel.mainBody.Radius;
-                latitudeChange *= scaling; //change scale of globe
-                longitudeChange *= scaling;
+                longitudeChange *= scaling; //change scale of globe
+                latitudeChange *= scaling;
 
-                // latitudeChange goes to longitude and longitudeChange to latitude. Both come from
-                // the same range.
-                targetLong = industry.activeVessel.longitude + latitudeChange;
-                targetLat = industry.activeVessel.latitude + longitudeChange;
+                targetLong = industry.activeVessel.longitude + longitudeChange;
+                targetLat = industry.activeVessel.latitude + latitudeChange;
 
 
 

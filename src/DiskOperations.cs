@@ -121,8 +121,8 @@ namespace SellingSpace {
         /// </summary>
         private static SpaceProgram readProgram(KSP.IO.TextReader reader, string name) {
             SpaceProgram program = new SpaceProgram();
-            ShippingLane active = null;
-            RoverRecord ractive = null;
+            ShippingLane lane = null;
+            RoverRecord rover = null;
             MonoBehaviour.print("Loading from file");
             
             for (string line = nextLine(reader); line != null && !line.Equals("}"); line = nextLine(reader)) {
@@ -243,18 +243,18 @@ namespace SellingSpace {
                     // A "deliverySystem" line opens a lane. The lane fields that follow apply to
                     // it until the next header, and opening a lane closes any open rover.
                     if (key.Contains("deliverySystem")) {
-                        active = new ShippingLane();
-                        active.name = value;
-                        ractive = null;
-                        program.lanes.Add(active);
+                        lane = new ShippingLane();
+                        lane.name = value;
+                        rover = null;
+                        program.lanes.Add(lane);
                     }
                     // The lowercase "rover" does not match "monthlyProfitRovers", so only "rover="
                     // lines open a rover record.
                     if (key.Contains("rover")) {
-                        active = null;
-                        ractive = new RoverRecord();
-                        ractive.name = value;
-                        program.rovers.Add(ractive);
+                        lane = null;
+                        rover = new RoverRecord();
+                        rover.name = value;
+                        program.rovers.Add(rover);
                     }
                     if (key.Contains("cargoUnderway")) {
                         if (value.Contains("True")) program.currentMission = SpaceProgram.MISSIONTYPE.CARGO_DELIVERY;
@@ -287,31 +287,31 @@ namespace SellingSpace {
                         // "cargo" and "target" are shared keys; the last header read decides
                         // whether they go to a lane or a rover. These lines are ignored before any
                         // header.
-                        if (active != null) {
+                        if (lane != null) {
                             if (key.Contains("cost")) {
-                                active.cost = double.Parse(value);
+                                lane.cost = double.Parse(value);
                             }
                             if (key.Contains("price")) {
-                                active.price = double.Parse(value);
+                                lane.price = double.Parse(value);
                             }
                             if (key.Contains("cargo")) {
-                                active.maxCargo = double.Parse(value);
+                                lane.maxCargo = double.Parse(value);
                             }
                             if (key.Contains("landing")) {
-                                active.landingIncluded = value.Contains("True");
+                                lane.landingIncluded = value.Contains("True");
                             }
                             if (key.Contains("target")) {
-                                active.targetBody = short.Parse(value);
+                                lane.targetBody = short.Parse(value);
                             }
-                        } else if (ractive != null) {
+                        } else if (rover != null) {
                             if (key.Contains("cargo")) {
-                                ractive.cargo = double.Parse(value);
+                                rover.cargo = double.Parse(value);
                             }
                             if (key.Contains("crew")) {
-                                ractive.crew = short.Parse(value);
+                                rover.crew = short.Parse(value);
                             }
                             if (key.Contains("target")) {
-                                ractive.body = short.Parse(value);
+                                rover.body = short.Parse(value);
                             }
                         }
                     } catch (Exception e) {

@@ -1123,8 +1123,8 @@ namespace SellingSpace
 			// have passed. A jump of several days still runs a single cycle, and the next day is
 			// counted from the current time, not from the old lastTime. The check just above
 			// restarts the count when the clock goes backwards, as after loading an earlier save.
-			double worked=Planetarium.GetUniversalTime()-lastTime;
-			if(worked>timePerDay)
+			double elapsed=Planetarium.GetUniversalTime()-lastTime;
+			if(elapsed>timePerDay)
 			{
 				lastTime=Planetarium.GetUniversalTime();
 				market.cycle(currentProgram);
