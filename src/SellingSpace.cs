@@ -1015,23 +1015,7 @@ namespace SellingSpace
 		/// </summary>
 		public void autoOrbit()
 		{
-			ShippingLane chosen=null;
-			double cost=double.MaxValue;
-
-			foreach(ShippingLane l in currentProgram.lanes)
-			{
-				if(l.targetBody!=1) //1 is Kerbin
-				{continue;}
-
-				if(l.maxCargo>=activeVessel.GetTotalMass()) //then we can use this lifer
-				{
-					if(l.cost<cost) //its the cheapest so far
-					{
-						cost=l.cost;
-						chosen=l;
-					}
-				}
-			}
+			ShippingLane chosen=currentProgram.getBestLane(1,activeVessel); //1 is Kerbin
 			if(chosen!=null)
 			{
 				currentProgram.results="Vessel put into orbit using lifter: "+chosen.name;
